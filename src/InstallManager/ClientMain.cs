@@ -1,0 +1,10 @@
+using IXVEVO.CommonTools.CSI;
+using IXVEVO.InstallTools.CSI;
+
+namespace IXVEVO.InstallManager.CSI
+{
+    class ClientMain
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace IXVEVO.InstallManager.CSI
+{
+    public interface IInstallerEvent
+    {
+        string EventName { get; }
+        void CloseEvent();
+        string CreateEvent(bool isEventFromInstallerConfig, string eventName);
+    }
+}

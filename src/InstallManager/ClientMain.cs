@@ -5,6 +5,7 @@ namespace IXVEVO.InstallManager.CSI
 {
     class ClientMain
     {
+        static void Main() {}
 
     }
 }

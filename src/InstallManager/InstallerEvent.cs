@@ -189,8 +189,8 @@ namespace IXVEVO.InstallManager.CSI
     {
         ILogger m_logger;
         IServiceMarshallerProcessManager m_serviceMarshallerProcessManager;
-        IDIFxServiceMarshaller m_difxServiceProxy;
-        System.ServiceModel.ChannelFactory<IDIFxServiceMarshaller> m_difxServicePipeFactory;
+        IDIFxServiceMarshallerChannel m_difxServiceProxy;
+        System.ServiceModel.ChannelFactory<IDIFxServiceMarshallerChannel> m_difxServicePipeFactory;
         string m_eventName;
         TimeSpan m_timeOut = new TimeSpan(0, 8, 0);
         int m_channelRetryTimeout = 40; //we'll retry for 40 seconds
@@ -304,7 +304,7 @@ namespace IXVEVO.InstallManager.CSI
             m_logger.LogInfo("Entering CreatingChannel()", LogCat.InstallManager);
             // service setup
             m_difxServicePipeFactory =
-                new System.ServiceModel.ChannelFactory<IDIFxServiceMarshaller>(new System.ServiceModel.NetNamedPipeBinding(),
+                new System.ServiceModel.ChannelFactory<IDIFxServiceMarshallerChannel>(new System.ServiceModel.NetNamedPipeBinding(),
                                                                                new System.ServiceModel.EndpointAddress(
                                                                                    "net.pipe://localhost/DIFxService"));
             m_logger.LogInfo("Creating Channel", LogCat.InstallManager);

@@ -1057,7 +1057,7 @@ namespace IXVEVO.InstallManager.CSI
                 {
                     if (consumerPDUEngine.PDUList.IsNotNull())
                     {
-                        foreach (PDU p in consumerPDUEngine.PDUList)
+                        foreach (IXVEVO.PDUObjects.CSI.PDU p in consumerPDUEngine.PDUList)
                         {
                             m_installablePDUList.Add(p);
                         }

@@ -463,6 +463,13 @@ namespace IXVEVO.InstallManager.CSI
         }
 
         /// <summary>
+        /// The system checks classification list from the installer config.
+        /// </summary>
+        public List<SystemCheckClassificationType> SystemChecks
+        {
+            get { return m_installerConfig.SystemConditionItems; }
+        }
+        /// <summary>
         /// This gets/sets a value indicating whether Minimum Only Install selection should be enabled.
         /// </summary>
         public bool IsMinimumInstall

@@ -12,6 +12,7 @@ using IXVEVO.InstallTools.CSI;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceProcess;
+using System.ServiceModel;
 
 namespace IXVEVO.InstallManager.CSI
 {
@@ -24,6 +25,8 @@ namespace IXVEVO.InstallManager.CSI
     /// given client may use all, some, or none of the events---depending on the needs of the client.
     /// 
     /// </summary>
+    [ServiceContract]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class InstallManager: IInstallManager
     {
         #region Constants
@@ -1730,6 +1733,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Initializes the galraro and all subordinate managers.  This methods
         /// must be called before any other methods on the instance are called.
         /// </summary>
+        [OperationContract]
         public ReturnStatusType Initialize()
         {
             m_logger.PerfReportTrace("Enter InstallManagerInitialize", true);
@@ -1892,6 +1896,7 @@ namespace IXVEVO.InstallManager.CSI
         /// the client when a user call RetrieveUserErrorStrings().
         /// </summary>
         /// <param name="userError">User error code.</param>
+        [OperationContract]
         public void SetUserError(UserError userError)
         {
             m_userErrors.SetError(userError);
@@ -1902,6 +1907,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method is used to suppress Plug-and-Play event notifications.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType SuppressPnPEvents()
         {
             m_logger.LogInfo("Entry.", LogCat.Solo);
@@ -1930,6 +1936,7 @@ namespace IXVEVO.InstallManager.CSI
         /// (Re-enable Plug-and-Play notifications.)
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType UnSuppressPnPEvents()
         {
             m_logger.LogInfo("Entry.", LogCat.Solo);
@@ -1957,6 +1964,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Gets the profile of the WifFiAP that the PC is currently connected to, else returns null.
         /// </summary>
         /// <returns>WifFiAP that the PC is currently connected to.</returns>
+        [OperationContract]
         public WiFiNetworkArchitecture GetActiveWifiProfile()
         {
             if (AllowWirelessCredentialGathering)
@@ -1970,6 +1978,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Get and filter the active WiFi Profile list in WiFi manager
         /// </summary>
         /// <param name="filterWifiNetwork">Obtained after device discovery, i.e the network device PC is connected to.</param>
+        [OperationContract]
         public void SetupPCWifiProfileList(WiFiNetworkArchitecture filterWifiNetwork)
         {
             List<WiFiNetworkArchitecture> filteredWifiNetworkList;
@@ -2015,6 +2024,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Cheks is there is a supported device connected on a USB port on the host.
         /// </summary>
         /// <returns>True if a device is connected, false if not.</returns>
+        [OperationContract]
         public bool IsSupportedDeviceConnectedOnUSB()
         {
             m_logger.LogInfo("Entry.", LogCat.Solo);
@@ -2038,6 +2048,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This indicates whether a Smart Install Device is connected.
         /// </summary>
         /// <returns>True if a smart install device is connected, false if not.</returns>
+        [OperationContract]
         public bool IsSmartInstallDeviceConnected(bool recheck)
         {
             if ((!m_isSmartInstallDeviceConnectedInitialized) || (recheck))
@@ -2057,6 +2068,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="launchOnNewThread">Flag indicating whether should run on a separate thread.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType RunSystemChecks(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2096,6 +2108,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="launchOnNewThread">Flag indicating whether should run on a separate thread.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType PrepareToInstall(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2129,6 +2142,7 @@ namespace IXVEVO.InstallManager.CSI
         /// to the connection the user has selected to use with the device.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType ListenForPnPEvents()
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2158,6 +2172,7 @@ namespace IXVEVO.InstallManager.CSI
         /// to the connection the user has selected to use with the device.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType StopListeningForPnPEvents()
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2187,6 +2202,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method instructs the logic to listen for Wsow events.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType ListenForWsowEvents()
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2211,6 +2227,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method instructs the Connection Manager to stop listening for Wsow events.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType StopListeningForWsowEvents()
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2237,6 +2254,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <param name="inputString">String to specifically identify device on network.</param>
         /// <param name="discoveryType">Identifies type of discovery.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType StartNetworkDeviceDiscovery(string searchString, string inputString, DeviceDiscoveryType discoveryType)
         {
             m_logger.PerfReportTrace("Enter NetworkDeviceDiscovery", false);
@@ -2264,6 +2282,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method is used to cancel an existing discovery that may be executing on the ConnectionManager thread.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType StopNetworkDeviceDiscovery()
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2283,6 +2302,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method returns the last list of discovered devices from a discovery operation.
         /// </summary>
         /// <returns>A list of devices discovered on the network.</returns>
+        [OperationContract]
         public List<Installer_NetworkPrinter> GetDiscoveredNetworkDevices()
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2311,6 +2331,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="networkDevice">Well known data structure for a network device.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType GetIPv6Addresses(Installer_NetworkPrinter networkDevice)
         {
             m_logger.LogInfo("Entry.", LogCat.Solo);
@@ -2331,6 +2352,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="ipAddress">IP Address to validate</param>
         /// <returns>True if the address is valid, false if it is not.</returns>
+        [OperationContract]
         public bool IsValidIPAddress(string ipAddress)
         {
             if (m_isInitialized)
@@ -2349,6 +2371,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="ipv6Address">IP Address to validate</param>
         /// <returns>True if the address is valid, false if it is not.</returns>
+        [OperationContract]
         public bool IsValidIPv6Address(string ipv6Address)
         {
             if (m_isInitialized)
@@ -2367,6 +2390,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="hostname">Hostname to validate</param>
         /// <returns>True if the hostname is valid, false if it is not.</returns>
+        [OperationContract]
         public bool IsValidIPHostname(string hostname)
         {
             if (m_isInitialized)
@@ -2379,6 +2403,7 @@ namespace IXVEVO.InstallManager.CSI
             }
         }
 
+        [OperationContract]
         public bool IsValidMACAddress(string macAddress)
         {
             if (m_isInitialized)
@@ -2390,6 +2415,7 @@ namespace IXVEVO.InstallManager.CSI
                 return false;
             }
         }
+        [OperationContract]
         public string GetIPV4FromIPv6(string ipv6Address)
         {
             string ipv4Addresses = string.Empty;
@@ -2411,6 +2437,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="networkDevice">Well known data structure for a network device.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType BuildNetworkPrintPath(Installer_NetworkPrinter networkDevice)
         {
             m_logger.LogInfo("Entry.", LogCat.Solo);
@@ -2529,6 +2556,7 @@ namespace IXVEVO.InstallManager.CSI
         /// We later discovered that this is not the case.  
         /// DEPRECATED:  It is no longer used.
         /// </summary>
+        [OperationContract]
         public bool DoWirelessSetupOfWireless()
         {
             AlreadyTriedWsow = true;
@@ -2548,6 +2576,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method is used to determine when the PC has disconnected from WSow and 
         /// reconnected to the wireless network.
         /// </summary>
+        [OperationContract]
         public bool IsPcReconnectedToNetwork()
         {
             if (m_isInitialized)
@@ -2572,6 +2601,7 @@ namespace IXVEVO.InstallManager.CSI
         /// is reporting status to the UI.
         /// </summary>
         /// <returns>True if all prerequisiteds were met, false if not.</returns>
+        [OperationContract]
         public bool WsowPrerequisitesMet()
         {
             if (m_isInitialized)
@@ -2670,6 +2700,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <summary>
         /// Retrieves the device.
         /// </summary>
+        [OperationContract]
         public Installer_NetworkPrinter SearchForMatchingDevice(int numberOfRetries, Installer_NetworkPrinter networkDevice, string searchString)
         {
             if (m_isInitialized)
@@ -2697,6 +2728,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <param name="launchOnNewThread">Flag indicating whether should run on a separate thread.</param>
         /// <param name="networkPrinter">If no network printer is set the instance will install to USB.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType Install(bool launchOnNewThread, Installer_NetworkPrinter networkPrinter)
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2860,6 +2892,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="launchOnNewThread">Flag indicating whether should run on a separate thread.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType PostInstall(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2900,6 +2933,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="launchOnNewThread">Flag indicating whether should run on a separate thread.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType Cleanup(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -2957,6 +2991,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method is used to uninstall the USB SOW IO streaming print queue.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType UninstallUSBSOWPrintQueue()
         {
             FireStatusEvent(null, new StatusEventData(StatusEventType.UninstallPrintQueues, "", ReturnStatusType.InProgress, false, "", "", 1, 30, 100));
@@ -2976,6 +3011,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method is used to uninstall the PrintQueues.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType UninstallPrintQueues()
         {
             FireStatusEvent(null, new StatusEventData(StatusEventType.UninstallPrintQueues, "", ReturnStatusType.InProgress, false, "", "", 1, 30, 100));
@@ -2993,6 +3029,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="launchOnNewThread">Flag indicating whether should run on a separate thread.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType Uninstall(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -3062,6 +3099,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method removes all the USB end points from the device.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType RemoveAllUSBEndPoints()
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -3075,6 +3113,7 @@ namespace IXVEVO.InstallManager.CSI
         /// print capabilities during a scan install
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType RemovePrintEndPointsForSmartInstall()
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -3089,6 +3128,7 @@ namespace IXVEVO.InstallManager.CSI
         /// the user message string.
         /// </summary>
         /// <returns>A user error string.</returns>
+        [OperationContract]
         public string GetUserErrorTitle()
         {
             m_logger.LogInfo("Entry.", LogCat.Solo);
@@ -3102,6 +3142,7 @@ namespace IXVEVO.InstallManager.CSI
         /// in the list is the latest in time.
         /// </summary>
         /// <returns>A user error string.</returns>
+        [OperationContract]
         public List<string> GetUserErrors()
         {
             m_logger.LogInfo("Entry.", LogCat.Solo);
@@ -3111,6 +3152,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <summary>
         /// This method is used to remove user errors from the stack.
         /// </summary>
+        [OperationContract]
         public void ClearUserErrors()
         {
             m_logger.LogInfo("Entry.", LogCat.Solo);
@@ -3122,6 +3164,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="delaySeconds">Time to delay in seconds before performing reboot.</param>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType RebootNow(uint delaySeconds)
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -3153,6 +3196,7 @@ namespace IXVEVO.InstallManager.CSI
         /// or one of the other threads that the galraro has spawned.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType Cancel()
         {
             m_logger.LogError("))) Cancel Initiated...", LogCat.Solo);
@@ -3251,6 +3295,7 @@ namespace IXVEVO.InstallManager.CSI
         /// manager imposed endpoints from the current connection.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType ReLockPort()
         {
             if (m_isInitialized)
@@ -3267,6 +3312,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method is used to turn on the Wireless Radio of the host PC.  It is required for the Wireless Credentials dialog in some cases.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
+        [OperationContract]
         public ReturnStatusType TurnOnRadio()
         {
             if (m_isInitialized)
@@ -3283,6 +3329,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This method is used to retrieve the list of WiFi networks discovered by the device.
         /// </summary>
         /// <returns>List of discovered WiFi networks.</returns>
+        [OperationContract]
         public List<WiFiNetworkArchitecture> GetDiscoveredWifiNetworks()
         {
             m_logger.LogInfo("))) Entry.", LogCat.Solo);
@@ -3298,6 +3345,7 @@ namespace IXVEVO.InstallManager.CSI
             }
         }
 
+        [OperationContract]
         public List<WiFiNetworkArchitecture> GetWifiNetworksWithSSID(string ssid)
         {
             if (m_isInitialized)
@@ -3315,6 +3363,7 @@ namespace IXVEVO.InstallManager.CSI
         /// has been connected wirelessly to the network.
         /// </summary>
         /// <returns>Installer_device with all available updated information.</returns>
+        [OperationContract]
         public Installer_NetworkPrinter GetDeviceNetworkAttributes()
         {
             if (m_isInitialized)
@@ -3332,6 +3381,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="accessPointCredentials"></param>
         /// <returns></returns>
+        [OperationContract]
         public ReturnStatusType AssociateWithANetwork(WiFiNetworkArchitecture accessPointCredentials)
         {
             if (m_isInitialized)
@@ -3348,6 +3398,7 @@ namespace IXVEVO.InstallManager.CSI
         /// This will return the VSA wireless codes
         /// </summary>
         /// <returns></returns>
+        [OperationContract]
         public List<WirelessVSACode> GetVSACodes()
         {
             if (m_isInitialized)
@@ -3372,6 +3423,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <summary>
         /// Set the current active Wifi network
         /// </summary>
+        [OperationContract]
         public void SetCurrentWiFiNetwork()
         {
             if(m_isInitialized)
@@ -3389,6 +3441,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="name">Name of item to search for.</param>
         /// <returns>LaunchActionItem if it exists, null if it does not.</returns>
+        [OperationContract]
         public LaunchActionItem GetHelpItem(string name)
         {
             
@@ -3414,6 +3467,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <summary>
         /// This sets a switch in the device to connect the USB to itself.  It is needed for smart install.
         /// </summary>
+        [OperationContract]
         public bool SwitchConnectedSmartInstallDevice()
         {
             bool result = m_deviceSwitchMarshaller.SwitchConnectedSmartInstallDevice(GetUniqueVidPids());
@@ -3421,12 +3475,14 @@ namespace IXVEVO.InstallManager.CSI
             return result;
         }
 
+        [OperationContract]
         public void DisconnectSmartInstallDevice()
         {
             m_isSmartInstallDeviceConnected = false;
         }
 
 
+        [OperationContract]
         public void CreateUIReadyEvent(bool isEventFromInstallerConfig, string eventName)
         {
             m_installerEvent.CreateEvent(isEventFromInstallerConfig, eventName);

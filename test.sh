@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Builds everything into out/ and runs all tests (installs Debian's mono-complete, xvfb and xauth when mono is missing).
+set -euo pipefail
+cd "$(dirname "$0")"
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete xvfb xauth
+fi
+dotnet build InstallManager.slnx -nologo -v q
+cd out
+xvfb-run -a mono Tests.exe

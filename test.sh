@@ -8,4 +8,5 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
 fi
 dotnet build InstallManager.slnx -nologo -v q
 cd out
-xvfb-run -a mono Tests.exe
+# the registry (Microsoft.Win32.Registry under Mono) goes to a folder of this run
+MONO_REGISTRY_PATH="$(mktemp -d)" xvfb-run -a mono Tests.exe

@@ -17,18 +17,6 @@ namespace IXVEVO.InstallManager.CSI.Tests
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "CommonToolsTests_" + Guid.NewGuid().ToString("N"));
         private readonly Logger m_logger;
 
-        /// <summary>
-        /// Mono reads MONO_REGISTRY_PATH once, at the process's first registry use: set it before that,
-        /// unless it is already set (then every test of the process keeps that one).
-        /// </summary>
-        static CommonToolsTests()
-        {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
-            {
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "IXVEVO.Tests.Registry"));
-            }
-        }
-
         public CommonToolsTests()
         {
             m_logger = new Logger(m_folder);

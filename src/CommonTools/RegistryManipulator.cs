@@ -20,14 +20,14 @@ namespace IXVEVO.CommonTools.CSI
         }
 
         /// <summary>
-        /// Writes SNPAlertsEnabled=0 (DWORD) under HKCU\Software\IXVEVO\OXPd Settings\&lt;printer&gt;.
+        /// Writes SNPAlertsEnabled=0 (DWORD) under HKLM\Software\IXVEVO\OXPd Settings\&lt;printer&gt;.
         /// Returns whether it was written.
         /// </summary>
         public bool SetSNPAlertsSettingToDisabled(string printerFriendlyName)
         {
             try
             {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(OXPdSettingsKey + printerFriendlyName))
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(OXPdSettingsKey + printerFriendlyName))
                 {
                     key.SetValue("SNPAlertsEnabled", 0, RegistryValueKind.DWord);
                 }

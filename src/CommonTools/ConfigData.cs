@@ -69,6 +69,14 @@ namespace IXVEVO.CommonTools.CSI
         public bool DocumentationOnlyInstall { get; set; }
         public OptInModelType WebServicesOptInType { get; set; }
         public string FinishScreenCommentString { get; set; }
+        /// <summary>
+        /// The string key of the localized product name (empty: ProductName is not localized).
+        /// </summary>
+        public string ProductNameKey { get; set; }
+        /// <summary>
+        /// The string key of the localized finish screen comment (empty: not localized).
+        /// </summary>
+        public string FinishScreenCommentKey { get; set; }
     }
 
     /// <summary>

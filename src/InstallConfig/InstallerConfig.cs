@@ -92,7 +92,8 @@ namespace IXVEVO.InstallConfig.CSI
                 }
                 catch (Exception ex) when (ex is XmlException || ex is InvalidOperationException || ex is IOException || ex is UnauthorizedAccessException)
                 {
-                    ValidationErrorMessage = "InstallerConfig.xml could not be read: " + ex.Message;
+                    ValidationErrorMessage = "InstallerConfig.xml could not be read: " + ex.Message
+                        + (ex.InnerException != null ? " " + ex.InnerException.Message : string.Empty);
                     ProductInfo = null;
                     InstallationInfo = null;
                 }

@@ -1,0 +1,2 @@
+// Lets the test exe reach the internal classes (InstallWSD).
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]

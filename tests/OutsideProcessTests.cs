@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using IXVEVO.CommonTools.CSI;
+using Xunit;
+
+namespace IXVEVO.InstallManager.CSI.Tests
+{
+    /// <summary>
+    /// The outside processes: the DIFx service marshaller and the WSD tools. One class, so that its tests (which set the
+    /// stand-ins' environment variables) run one after the other.
+    /// </summary>
+    public class OutsideProcessTests : IDisposable
+    {
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "OutsideProcessTests_" + Guid.NewGuid().ToString("N"));
+
+        public OutsideProcessTests()
+        {
+            Directory.CreateDirectory(m_folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("IXVEVO_DRIVER_STORE", null);
+            Environment.SetEnvironmentVariable("IXVEVO_STUB_STATE", null);
+            Directory.Delete(m_folder, true);
+        }
+
+        [Fact]
+        public void MarshallerRunsTheDriverPackageOperationsOnTheDriverStore()
+        {
+            Environment.SetEnvironmentVariable("IXVEVO_DRIVER_STORE", Path.Combine(m_folder, "store"));
+            string package = Directory.CreateDirectory(Path.Combine(m_folder, "package")).FullName;
+            string inf = Path.Combine(package, "hpprinter.inf");
+            File.WriteAllText(inf, "[Version]");
+            File.WriteAllText(Path.Combine(package, "hpprinter.cat"), "catalog");
+            DIFxServiceMarshaller service = new DIFxServiceMarshaller();
+
+            Assert.Equal("", service.DIFxServiceDriverPackageGetPath(inf));
+            Assert.Equal(0, service.DIFxServiceDriverPackagePreInstall(inf));
+            string stored = service.DIFxServiceDriverPackageGetPath(inf);
+            Assert.StartsWith(Path.Combine(m_folder, "store"), stored);
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(stored), "hpprinter.cat")));
+            Assert.Equal(0, service.DIFxServiceDriverPackageUninstall(inf));
+            Assert.Equal("", service.DIFxServiceDriverPackageGetPath(inf));
+            Assert.NotEqual(0, service.DIFxServiceDriverPackageUninstall(inf));
+            Assert.Equal(2, service.DIFxServiceDriverPackagePreInstall(Path.Combine(package, "missing.inf")));
+        }
+
+        [Fact]
+        public void ProcessManagerStartsTheMarshallerAndStopsIt()
+        {
+            RecordingLogger logger = new RecordingLogger();
+            ServiceMarshallerProcessManager manager = new ServiceMarshallerProcessManager(logger);
+
+            Assert.True(manager.StartService("Global\\jalrevioInstallerSMEvent"));
+            Assert.True(manager.IsRunning());
+            manager.ReportChannelOk();
+            manager.ShutDownService();
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!logger.Contains("ServiceStopped") && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(200);
+            }
+
+            Assert.False(manager.IsRunning());
+            // The marshaller's own output reached the log: it had opened its service.
+            Assert.True(logger.Contains("DIFxService open at net.pipe://localhost/DIFxService"));
+        }
+
+        [Fact]
+        public void InstallWSDTurnsOnDiscoveryAndCreatesTheWSDPort()
+        {
+            Environment.SetEnvironmentVariable("IXVEVO_STUB_STATE", m_folder);
+            InstallWSD wsd = new InstallWSD(new RecordingLogger());
+            string portName = null;
+
+            Assert.False(wsd.IsNetworkEnabled());
+            Assert.True(wsd.EnableDiscovery());
+            Assert.True(wsd.IsNetworkEnabled());
+            Assert.True(wsd.InstallDeviceSharingOff("192.168.1.20", "00:11:22:33:44:55", "{guid}", ref portName));
+            Assert.StartsWith("WSD-", portName);
+            Assert.False(wsd.InstallDeviceSharingOff("not-an-ip", "00:11:22:33:44:55", "{guid}", ref portName));
+        }
+
+        /// <summary>
+        /// Keeps the log lines in memory.
+        /// </summary>
+        private class RecordingLogger : ILogger
+        {
+            private readonly List<string> m_lines = new List<string>();
+
+            public bool Contains(string text)
+            {
+                lock (m_lines)
+                {
+                    return m_lines.Exists(l => l.Contains(text));
+                }
+            }
+
+            private void Add(string line)
+            {
+                lock (m_lines)
+                {
+                    m_lines.Add(line);
+                }
+            }
+
+            public void LogInfo(string message, LogCat category) { Add(message); }
+            public void LogWarning(string message, LogCat category) { Add(message); }
+            public void LogError(string message, LogCat category) { Add(message); }
+            public void LogError(Exception exception, LogCat category) { Add(exception.ToString()); }
+            public void InstallReportInfo(string message) { Add(message); }
+            public void InstallReportError(string message) { Add(message); }
+            public void PerfReportTrace(string message, bool isEntry) { Add(message); }
+        }
+    }
+}

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -52,29 +51,28 @@ namespace IXVEVO.InstallManager.CSI.Tests
         [Fact]
         public void ProcessManagerStartsTheMarshallerAndStopsIt()
         {
-            RecordingLogger logger = new RecordingLogger();
-            ServiceMarshallerProcessManager manager = new ServiceMarshallerProcessManager(logger);
+            ServiceMarshallerProcessManager manager = new ServiceMarshallerProcessManager(new Logger(m_folder));
 
             Assert.True(manager.StartService("Global\\jalrevioInstallerSMEvent"));
             Assert.True(manager.IsRunning());
             manager.ReportChannelOk();
             manager.ShutDownService();
             Stopwatch watch = Stopwatch.StartNew();
-            while (!logger.Contains("ServiceStopped") && watch.Elapsed < TimeSpan.FromSeconds(30))
+            while (!Log().Contains("ServiceStopped") && watch.Elapsed < TimeSpan.FromSeconds(30))
             {
                 Thread.Sleep(200);
             }
 
             Assert.False(manager.IsRunning());
             // The marshaller's own output reached the log: it had opened its service.
-            Assert.True(logger.Contains("DIFxService open at net.pipe://localhost/DIFxService"));
+            Assert.Contains("DIFxService open at net.pipe://localhost/DIFxService", Log());
         }
 
         [Fact]
         public void InstallWSDTurnsOnDiscoveryAndCreatesTheWSDPort()
         {
             Environment.SetEnvironmentVariable("IXVEVO_STUB_STATE", m_folder);
-            InstallWSD wsd = new InstallWSD(new RecordingLogger());
+            InstallWSD wsd = new InstallWSD(new Logger(m_folder));
             string portName = null;
 
             Assert.False(wsd.IsNetworkEnabled());
@@ -86,35 +84,19 @@ namespace IXVEVO.InstallManager.CSI.Tests
         }
 
         /// <summary>
-        /// Keeps the log lines in memory.
+        /// The log so far, read while the logger may still be writing it.
         /// </summary>
-        private class RecordingLogger : ILogger
+        private string Log()
         {
-            private readonly List<string> m_lines = new List<string>();
-
-            public bool Contains(string text)
+            string path = Path.Combine(m_folder, "InstallManager.log");
+            if (!File.Exists(path))
             {
-                lock (m_lines)
-                {
-                    return m_lines.Exists(l => l.Contains(text));
-                }
+                return string.Empty;
             }
-
-            private void Add(string line)
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
-                lock (m_lines)
-                {
-                    m_lines.Add(line);
-                }
+                return reader.ReadToEnd();
             }
-
-            public void LogInfo(string message, LogCat category) { Add(message); }
-            public void LogWarning(string message, LogCat category) { Add(message); }
-            public void LogError(string message, LogCat category) { Add(message); }
-            public void LogError(Exception exception, LogCat category) { Add(exception.ToString()); }
-            public void InstallReportInfo(string message) { Add(message); }
-            public void InstallReportError(string message) { Add(message); }
-            public void PerfReportTrace(string message, bool isEntry) { Add(message); }
         }
     }
 }

@@ -61,7 +61,7 @@ namespace IXVEVO.InstallManager.CSI
                                       installerParams,
                                       new InstallData(logger, installerConfig),
                                       new DeviceSwitchMarshaller(logger, deviceDataPath),
-                                      new ServiceManipulator(logger, GetPath(installerParams, "ServiceData", "ServiceData.xml")),
+                                      new ServiceManipulator(logger, GetPath(installerParams, "ServiceData", "ServiceData.txt")),
                                       fileManipulator);
         }
 

@@ -176,6 +176,7 @@ namespace IXVEVO.InstallManager.CSI.Tests
             Assert.True(relaunch.IsUninstall);
             Assert.Equal(ReturnStatusType.Success, relaunch.Initialize());
 
+            // The USB SOW queue is the one on the current USB port: the queue on USB001 is not it.
             Assert.Equal(ReturnStatusType.Success, relaunch.UninstallUSBSOWPrintQueue());
             Assert.True(File.Exists(queue));
             Assert.Equal(ReturnStatusType.Success, relaunch.UninstallPrintQueues());

@@ -126,10 +126,12 @@ namespace IXVEVO.InstallManager.CSI.Tests
             }
         }
 
-        [Fact]
-        public void ConfigWithoutProductInfoFailsSystemChecksAsAnInvalidInstaller()
+        [Theory]
+        [InlineData("ProductInfo")]
+        [InlineData("InstallationInfo")]
+        public void ConfigWithoutASectionFailsSystemChecksAsAnInvalidInstaller(string section)
         {
-            InstallSetup setup = new InstallSetup(config => Regex.Replace(config, "<ProductInfo>.*</ProductInfo>", string.Empty, RegexOptions.Singleline));
+            InstallSetup setup = new InstallSetup(config => Regex.Replace(config, "<" + section + ">.*</" + section + ">", string.Empty, RegexOptions.Singleline));
             m_fixture.DisposeWhenLogged(setup, "ThreadedRunSystemChecks() thread is complete.");
             InstallManager manager = setup.Manager;
             Assert.Equal(ReturnStatusType.Success, manager.Initialize());
@@ -137,7 +139,7 @@ namespace IXVEVO.InstallManager.CSI.Tests
             CompletionEventData checks = InstallSetup.WaitFor<CompletionEventData>(h => manager.SystemChecksComplete += h, () => manager.RunSystemChecks(true));
 
             Assert.Equal(ReturnStatusType.Fail, checks.Status);
-            Assert.Equal(new List<string> { "The installer is damaged or incomplete. InstallerConfig.xml has no ProductInfo section." }, manager.GetUserErrors());
+            Assert.Equal(new List<string> { "The installer is damaged or incomplete. InstallerConfig.xml has no " + section + " section." }, manager.GetUserErrors());
             Assert.Equal("Invalid installer", manager.GetUserErrorTitle());
         }
 

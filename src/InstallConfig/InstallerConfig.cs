@@ -110,8 +110,10 @@ namespace IXVEVO.InstallConfig.CSI
 
             if (ValidationErrorMessage.Length > 0)
             {
-                // The system checks must still run so that they report the invalid installer.
+                // The system checks (their threads are made from InstallationInfo) must still run so that they report
+                // the invalid installer.
                 m_logger.LogError(ValidationErrorMessage, LogCat.InstallManager);
+                InstallationInfo = InstallationInfo ?? new InstallationInfoData { InstallDataPathPrefix = Path.GetTempPath() };
                 SystemConditionItems = new List<SystemCheckClassificationType>((SystemCheckClassificationType[])Enum.GetValues(typeof(SystemCheckClassificationType)));
                 SystemCheckConditions = new SystemCheckConditions
                 {

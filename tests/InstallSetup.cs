@@ -44,7 +44,23 @@ namespace IXVEVO.InstallManager.CSI.Tests
         /// </summary>
         public string Log
         {
-            get { return File.ReadAllText(Path.Combine(Folder, "InstallManager.log")); }
+            get { return ReadLog(Folder); }
+        }
+
+        /// <summary>
+        /// The log in the folder ("" when there is none), read without keeping its logger from writing.
+        /// </summary>
+        public static string ReadLog(string folder)
+        {
+            string path = Path.Combine(folder, "InstallManager.log");
+            if (!File.Exists(path))
+            {
+                return string.Empty;
+            }
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         /// <summary>

@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
 using IXVEVO.CommonTools.CSI;
 using Microsoft.Win32;
 using Xunit;
@@ -10,9 +13,8 @@ namespace IXVEVO.InstallManager.CSI.Tests
     /// <summary>
     /// One InstallManager taken through the install flow in order, each phase once: initialize, system checks,
     /// feature selection, prepare to install, install, post install, cleanup. A hardware-first USB install on USB001.
-    /// Its folder stays: the cleanup's marshaller shutdown goes on writing the log after the tests.
     /// </summary>
-    public class InstallFlow
+    public class InstallFlow : IDisposable
     {
         public readonly InstallSetup Setup = new InstallSetup(null, "/HWFirst=TRUE", "/HWFirstPort=USB001", "/NetworkLogger=DebugLogging");
         public readonly Lazy<ReturnStatusType> Initialized;
@@ -49,6 +51,20 @@ namespace IXVEVO.InstallManager.CSI.Tests
                 ReturnStatusType unused = before.Value;
                 return phase();
             });
+        }
+
+        /// <summary>
+        /// Waits (at most two minutes) for the cleanup's marshaller shutdown, whose threads run on after CleanupComplete
+        /// and would keep the test process alive, then removes the folder.
+        /// </summary>
+        public void Dispose()
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (CleanedUp.IsValueCreated && !Regex.IsMatch(Setup.Log, @"Cleanup\(\) thread is complete[\s\S]*ServiceStopped") && watch.Elapsed < TimeSpan.FromMinutes(2))
+            {
+                Thread.Sleep(500);
+            }
+            Setup.Dispose();
         }
 
 

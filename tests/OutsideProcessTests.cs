@@ -88,15 +88,7 @@ namespace IXVEVO.InstallManager.CSI.Tests
         /// </summary>
         private string Log()
         {
-            string path = Path.Combine(m_folder, "InstallManager.log");
-            if (!File.Exists(path))
-            {
-                return string.Empty;
-            }
-            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                return reader.ReadToEnd();
-            }
+            return InstallSetup.ReadLog(m_folder);
         }
     }
 }

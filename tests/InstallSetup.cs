@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -45,6 +46,18 @@ namespace IXVEVO.InstallManager.CSI.Tests
         public string Log
         {
             get { return ReadLog(Folder); }
+        }
+
+        /// <summary>
+        /// Waits (at most two minutes) until the log answers true to logged, e.g. until it shows threads done.
+        /// </summary>
+        public void WaitForLog(Func<string, bool> logged)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!logged(Log) && watch.Elapsed < TimeSpan.FromMinutes(2))
+            {
+                Thread.Sleep(500);
+            }
         }
 
         /// <summary>

@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using IXVEVO.CommonTools.CSI;
 using Microsoft.Win32;
 using Xunit;
@@ -59,10 +57,9 @@ namespace IXVEVO.InstallManager.CSI.Tests
         /// </summary>
         public void Dispose()
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (CleanedUp.IsValueCreated && !Regex.IsMatch(Setup.Log, @"Cleanup\(\) thread is complete[\s\S]*ServiceStopped") && watch.Elapsed < TimeSpan.FromMinutes(2))
+            if (CleanedUp.IsValueCreated)
             {
-                Thread.Sleep(500);
+                Setup.WaitForLog(log => Regex.IsMatch(log, @"Cleanup\(\) thread is complete[\s\S]*ServiceStopped"));
             }
             Setup.Dispose();
         }

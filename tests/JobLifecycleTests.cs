@@ -50,11 +50,7 @@ namespace IXVEVO.InstallManager.CSI.Tests
             // The last ones first: they may use the folders of the earlier ones.
             foreach (KeyValuePair<InstallSetup, string[]> running in Enumerable.Reverse(m_running))
             {
-                Stopwatch watch = Stopwatch.StartNew();
-                while (!running.Value.All(running.Key.Log.Contains) && watch.Elapsed < TimeSpan.FromMinutes(2))
-                {
-                    Thread.Sleep(500);
-                }
+                running.Key.WaitForLog(log => running.Value.All(log.Contains));
                 running.Key.Dispose();
             }
             Initialized.Dispose();

@@ -39,7 +39,7 @@ namespace IXVEVO.ConnectManager.CSI
         }
 
         /// <summary>A device on a USB port of the data file.</summary>
-        private class UsbDevice
+        internal class UsbDevice
         {
             public string VidPid;
             public string Port;
@@ -722,7 +722,8 @@ namespace IXVEVO.ConnectManager.CSI
             m_vsaCodes = root.Elements("Vsa").Select(e => Attr(e, "Code")).ToList();
         }
 
-        private static List<UsbDevice> ReadUsb(XElement root)
+        /// <summary>The devices on the USB ports of the data file.</summary>
+        internal static List<UsbDevice> ReadUsb(XElement root)
         {
             return root.Elements("Usb").Select(e => new UsbDevice
             {
@@ -854,15 +855,18 @@ namespace IXVEVO.ConnectManager.CSI
             Fire(NetworkDeviceDiscoveryComplete, new CompletionEventData(StatusEventType.Global, status));
         }
 
-        /// <summary>True when the VID&amp;PID is one of Models' USB ids (VID&amp;PID&amp;PID...).</summary>
+        /// <summary>True when the VID&amp;PID is one of Models' USB ids.</summary>
         private bool IsSupported(string vidPid)
         {
+            return m_models.Any(m => IsUsbIdOf(m.UsbID, vidPid));
+        }
+
+        /// <summary>True when the device's VID&amp;PID is one of the USB id's (VID&amp;PID&amp;PID...).</summary>
+        internal static bool IsUsbIdOf(string usbId, string vidPid)
+        {
+            string[] id = (usbId ?? string.Empty).ToUpperInvariant().Split('&');
             string[] device = vidPid.ToUpperInvariant().Split('&');
-            return device.Length == 2 && m_models.Any(m =>
-            {
-                string[] id = (m.UsbID ?? string.Empty).ToUpperInvariant().Split('&');
-                return id[0] == device[0] && id.Skip(1).Contains(device[1]);
-            });
+            return device.Length == 2 && id[0] == device[0] && id.Skip(1).Contains(device[1]);
         }
 
         private UsbDevice SupportedUsbDevice()

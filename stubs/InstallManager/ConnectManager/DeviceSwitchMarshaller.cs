@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using IXVEVO.CommonTools.CSI;
+using IXVEVO.ConnectManager.CSI;
 
 namespace IXVEVO.DeviceCommunication.CSI
 {
@@ -14,16 +15,9 @@ namespace IXVEVO.DeviceCommunication.CSI
     /// </summary>
     public class DeviceSwitchMarshaller : IDeviceSwitchMarshaller
     {
-        /// <summary>A device on a USB port: its VID&amp;PID and whether it is in smart-install mode.</summary>
-        private class UsbDevice
-        {
-            public string VidPid;
-            public bool SmartInstall;
-        }
-
         private readonly object m_lock = new object();
         private readonly ILogger m_logger;
-        private readonly List<UsbDevice> m_usbDevices = new List<UsbDevice>();
+        private readonly List<ConnectionManager.UsbDevice> m_usbDevices = new List<ConnectionManager.UsbDevice>();
 
         /// <summary>
         /// A device switch over the USB devices of the device data file at deviceDataPath.
@@ -33,11 +27,7 @@ namespace IXVEVO.DeviceCommunication.CSI
             m_logger = logger;
             try
             {
-                m_usbDevices = XDocument.Load(deviceDataPath).Root.Elements("Usb").Select(e => new UsbDevice
-                {
-                    VidPid = (string)e.Attribute("VidPid") ?? string.Empty,
-                    SmartInstall = string.Equals((string)e.Attribute("SmartInstall"), "true", StringComparison.OrdinalIgnoreCase)
-                }).ToList();
+                m_usbDevices = ConnectionManager.ReadUsb(XDocument.Load(deviceDataPath).Root);
             }
             catch (Exception ex)
             {
@@ -64,21 +54,17 @@ namespace IXVEVO.DeviceCommunication.CSI
         {
             lock (m_lock)
             {
-                List<UsbDevice> devices = SmartInstallDevices(uniqueVidPids);
+                List<ConnectionManager.UsbDevice> devices = SmartInstallDevices(uniqueVidPids);
                 devices.ForEach(d => d.SmartInstall = false);
                 m_logger.LogInfo("Switched " + devices.Count + " smart-install device(s) to printer mode", LogCat.Device);
                 return devices.Count > 0;
             }
         }
 
-        private List<UsbDevice> SmartInstallDevices(string uniqueVidPids)
+        private List<ConnectionManager.UsbDevice> SmartInstallDevices(string uniqueVidPids)
         {
-            List<string[]> ids = (uniqueVidPids ?? string.Empty).ToUpperInvariant().Split('|').Select(id => id.Split('&')).ToList();
-            return m_usbDevices.FindAll(d =>
-            {
-                string[] device = d.VidPid.ToUpperInvariant().Split('&');
-                return d.SmartInstall && device.Length == 2 && ids.Any(id => id[0] == device[0] && id.Skip(1).Contains(device[1]));
-            });
+            string[] ids = (uniqueVidPids ?? string.Empty).Split('|');
+            return m_usbDevices.FindAll(d => d.SmartInstall && ids.Any(id => ConnectionManager.IsUsbIdOf(id, d.VidPid)));
         }
     }
 }

@@ -79,7 +79,8 @@ namespace IXVEVO.InstallManager.CSI.Tests
             Assert.True(wsd.EnableDiscovery());
             Assert.True(wsd.IsNetworkEnabled());
             Assert.True(wsd.InstallDeviceSharingOff("192.168.1.20", "00:11:22:33:44:55", "{guid}", ref portName));
-            Assert.StartsWith("WSD-", portName);
+            // The whole output after "WSD" is the port name: it must be the port the tool recorded, with nothing after it.
+            Assert.Equal(File.ReadAllText(Path.Combine(m_folder, "WSDPorts.txt")).Split('\t')[0], portName);
             Assert.False(wsd.InstallDeviceSharingOff("not-an-ip", "00:11:22:33:44:55", "{guid}", ref portName));
         }
 

@@ -86,13 +86,16 @@ namespace IXVEVO.CommonTools.CSI
         }
 
         /// <summary>
-        /// Appends a line to one of the files, under the one lock.
+        /// Appends a line to one of the files, under the one lock; readers may share the file meanwhile.
         /// </summary>
         private void Append(string fileName, string line)
         {
             lock (m_lock)
             {
-                File.AppendAllText(Path.Combine(m_logFolder, fileName), line + Environment.NewLine);
+                using (var writer = new StreamWriter(new FileStream(Path.Combine(m_logFolder, fileName), FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
+                {
+                    writer.Write(line + Environment.NewLine);
+                }
             }
         }
     }

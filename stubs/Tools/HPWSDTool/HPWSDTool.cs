@@ -1,5 +1,5 @@
-// Stand-in for HPWSDToolx86.exe, the tool that creates and removes the Windows WSD printer port of a network
-// printer. The ports are kept in WSDPorts.txt (one "port<TAB>ip<TAB>hardware address<TAB>model" line each) in the
+// Stand-in for HPWSDToolx86.exe, the tool that creates the Windows WSD printer port of a network
+// printer. The ports are kept in WSDPorts.txt (one "port<TAB>ip<TAB>hardware address" line each) in the
 // folder named by the IXVEVO_STUB_STATE environment variable, else in the tool's own folder.
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ using System.Text;
 namespace IXVEVO.Tools
 {
     /// <summary>
-    /// HPWSDToolx86.exe --COMMAND INSTALL|DIRECTED_INSTALL --IPADDRESS ip --HWADDRESS mac | --COMMAND UNINSTALL --MODELNAME name.
+    /// HPWSDToolx86.exe --COMMAND INSTALL|DIRECTED_INSTALL --IPADDRESS ip --HWADDRESS mac.
     /// </summary>
     internal static class HPWSDTool
     {
@@ -24,7 +24,7 @@ namespace IXVEVO.Tools
 
         /// <summary>
         /// INSTALL / DIRECTED_INSTALL create (or update) the port of the device at the IPv4 address, print its name
-        /// and exit 1; a bad address exits 0. UNINSTALL removes the ports recorded for the model: exit 1, or 0 when none.
+        /// last, with nothing after it (the caller takes the output from "WSD" to its end), and exit 1; a bad address exits 0.
         /// </summary>
         private static int Main(string[] args)
         {
@@ -49,18 +49,10 @@ namespace IXVEVO.Tools
                 string deviceKey = hardwareAddress.Length > 0 ? hardwareAddress.ToUpperInvariant() : ip;
                 string port = "WSD-" + new Guid(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(deviceKey)));
                 ports.RemoveAll(p => p[0] == port);
-                ports.Add(new[] { port, ip, hardwareAddress, string.Empty });
+                ports.Add(new[] { port, ip, hardwareAddress });
                 Save(stateFile, ports);
-                Console.WriteLine("Port created: " + port);
+                Console.Write("Port created: " + port);
                 return Success;
-            }
-            if (command == "UNINSTALL")
-            {
-                string model = Option(args, "--MODELNAME");
-                int removed = ports.RemoveAll(p => p.Length > 3 && p[3].Length > 0 && string.Equals(p[3], model, StringComparison.OrdinalIgnoreCase));
-                Save(stateFile, ports);
-                Console.WriteLine("Ports removed: " + removed);
-                return removed > 0 ? Success : 0;
             }
             Console.WriteLine("Unknown command: " + command);
             return 0;

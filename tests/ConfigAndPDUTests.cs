@@ -5,6 +5,8 @@ using System.Linq;
 using IXVEVO.CommonTools.CSI;
 using IXVEVO.InstallConfig.CSI;
 using IXVEVO.InstallTools.CSI;
+using IXVEVO.PDUObjects.CSI;
+using Microsoft.Win32;
 using Xunit;
 
 namespace IXVEVO.InstallManager.CSI.Tests
@@ -78,13 +80,13 @@ namespace IXVEVO.InstallManager.CSI.Tests
         }
 
         /// <summary>
-        /// A PDUManager built as the program builds it, over the shipped config and the stand-in engine.
+        /// A PDUManager built as the program builds it, over the shipped config (or the given one) and the stand-in engine.
         /// </summary>
-        private PDUManager NewPDUManager(string dataFile, out IUserErrors userErrors)
+        private PDUManager NewPDUManager(string dataFile, out IUserErrors userErrors, string configFile = null)
         {
             var logger = new Logger(m_folder);
             var stringLookup = new StringLookup(logger, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Strings"));
-            var config = new InstallerConfig(logger, stringLookup, m_shippedConfig);
+            var config = new InstallerConfig(logger, stringLookup, configFile ?? m_shippedConfig);
             userErrors = new UserErrors(stringLookup);
             var args = new List<string> { "/InstallFolder=" + Path.Combine(m_folder, "installed") };
             if (dataFile != null)
@@ -136,6 +138,50 @@ namespace IXVEVO.InstallManager.CSI.Tests
 
             Assert.Equal(ReturnStatusType.Failure, manager.Initialize());
             Assert.True(userErrors.IsUserErrorPresent);
+        }
+
+        /// <summary>
+        /// A PDU engine plug-in that finds nothing to install on this system.
+        /// </summary>
+        public class UnusedPDUEngine : StubPDUEngine
+        {
+            public UnusedPDUEngine(ILogger logger, IInstallerParams installerParams, IStringLookup stringLookup)
+                : base(logger, installerParams, stringLookup)
+            {
+            }
+
+            public override ReturnStatusType ActivatePDUsForThisEngine()
+            {
+                return ReturnStatusType.Warning;
+            }
+        }
+
+        [Fact]
+        public void UnusedLastEngineIsDroppedAndInitializeSucceeds()
+        {
+            string configFile = Path.Combine(m_folder, "InstallerConfig.xml");
+            File.WriteAllText(configFile, File.ReadAllText(m_shippedConfig).Replace("</PDUEngineItems>",
+                "<PDUEngineItem Name=\"Unused\" ClassName=\"" + typeof(UnusedPDUEngine).FullName + "\" PDUTypeID=\"Printer\" DateCode=\"20261210\" /></PDUEngineItems>"));
+            IUserErrors userErrors;
+            var manager = NewPDUManager(null, out userErrors, configFile);
+
+            Assert.Equal(ReturnStatusType.Success, manager.Initialize());
+            Assert.True(manager.IsInitialized);
+            Assert.False(userErrors.IsUserErrorPresent);
+        }
+
+        [Fact]
+        public void DisableSNPWritesTheGivenPrinter()
+        {
+            IUserErrors userErrors;
+            var manager = NewPDUManager(null, out userErrors);
+            string printer = "Printer " + Guid.NewGuid().ToString("N");
+
+            Assert.True(manager.DisableSNP(printer));
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\IXVEVO\OXPd Settings\" + printer))
+            {
+                Assert.Equal(0, key.GetValue("SNPAlertsEnabled"));
+            }
         }
     }
 }

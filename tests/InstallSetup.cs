@@ -77,14 +77,15 @@ namespace IXVEVO.InstallManager.CSI.Tests
         }
 
         /// <summary>
-        /// Runs start, then waits (at most two minutes) for the completion event it subscribed to with subscribe.
+        /// Runs start, then waits (at most two minutes) for the completion event it subscribed to with subscribe;
+        /// later events of that kind are left to later waits.
         /// </summary>
         public static T WaitFor<T>(Action<EventHandler> subscribe, Action start) where T : EventArgs
         {
             T result = null;
             using (ManualResetEvent done = new ManualResetEvent(false))
             {
-                subscribe((sender, e) => { result = (T)e; done.Set(); });
+                subscribe((sender, e) => { if (result == null) { result = (T)e; done.Set(); } });
                 start();
                 Assert.True(done.WaitOne(TimeSpan.FromMinutes(2)), "no completion event");
             }

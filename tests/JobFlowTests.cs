@@ -137,6 +137,10 @@ namespace IXVEVO.InstallManager.CSI.Tests
             {
                 Assert.Equal(0, key.GetValue("SNPAlertsEnabled"));
             }
+
+            // A second install in the same session, as a retry, runs again.
+            Assert.Equal(ReturnStatusType.Success,
+                InstallSetup.WaitFor<CompletionEventData>(h => m_im.InstallComplete += h, () => m_im.Install(true, null)).Status);
         }
 
         [Fact]
@@ -152,6 +156,29 @@ namespace IXVEVO.InstallManager.CSI.Tests
         {
             Assert.Equal(ReturnStatusType.Success, m_flow.CleanedUp.Value);
             Assert.True(m_im.IsCleanupComplete);
+        }
+
+        [Fact]
+        public void CleanupWithoutTheMarshallerCompletesFailed()
+        {
+            string programFolder = Environment.CurrentDirectory;
+            using (InstallSetup setup = new InstallSetup())
+            {
+                // The marshaller is started from the current folder: the setup's folder has none.
+                Environment.CurrentDirectory = setup.Folder;
+                try
+                {
+                    InstallManager im = setup.Manager;
+                    Assert.Equal(ReturnStatusType.Fail, im.Initialize());
+                    CompletionEventData cleanup = InstallSetup.WaitFor<CompletionEventData>(h => im.CleanupComplete += h,
+                        () => Assert.Equal(ReturnStatusType.Fail, im.Cleanup(true)));
+                    Assert.Equal(ReturnStatusType.Fail, cleanup.Status);
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = programFolder;
+                }
+            }
         }
 
         [Fact]

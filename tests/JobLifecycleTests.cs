@@ -122,17 +122,25 @@ namespace IXVEVO.InstallManager.CSI.Tests
             }
         }
 
+        /// <summary>
+        /// Initializes the setup's manager and runs its system checks; the setup is disposed at the end.
+        /// </summary>
+        private CompletionEventData InitializeAndRunSystemChecks(InstallSetup setup)
+        {
+            m_fixture.DisposeWhenLogged(setup, "ThreadedRunSystemChecks() thread is complete.");
+            InstallManager manager = setup.Manager;
+            Assert.Equal(ReturnStatusType.Success, manager.Initialize());
+            return InstallSetup.WaitFor<CompletionEventData>(h => manager.SystemChecksComplete += h, () => manager.RunSystemChecks(true));
+        }
+
         [Theory]
         [InlineData("ProductInfo")]
         [InlineData("InstallationInfo")]
         public void ConfigWithoutASectionFailsSystemChecksAsAnInvalidInstaller(string section)
         {
             InstallSetup setup = new InstallSetup(config => Regex.Replace(config, "<" + section + ">.*</" + section + ">", string.Empty, RegexOptions.Singleline));
-            m_fixture.DisposeWhenLogged(setup, "ThreadedRunSystemChecks() thread is complete.");
             InstallManager manager = setup.Manager;
-            Assert.Equal(ReturnStatusType.Success, manager.Initialize());
-
-            CompletionEventData checks = InstallSetup.WaitFor<CompletionEventData>(h => manager.SystemChecksComplete += h, () => manager.RunSystemChecks(true));
+            CompletionEventData checks = InitializeAndRunSystemChecks(setup);
 
             Assert.Equal(ReturnStatusType.Fail, checks.Status);
             Assert.Equal(new List<string> { "The installer is damaged or incomplete. InstallerConfig.xml has no " + section + " section." }, manager.GetUserErrors());
@@ -143,14 +151,29 @@ namespace IXVEVO.InstallManager.CSI.Tests
         public void BlockConditionMatchingThisSystemFailsSystemChecks()
         {
             InstallSetup setup = new InstallSetup(config => config.Replace("<SystemCondition Platform=\"Win32NT\" MaxVersion=\"6.0.99999\" />", "<SystemCondition Platform=\"Unix\" />"));
-            m_fixture.DisposeWhenLogged(setup, "ThreadedRunSystemChecks() thread is complete.");
             InstallManager manager = setup.Manager;
-            Assert.Equal(ReturnStatusType.Success, manager.Initialize());
-
-            CompletionEventData checks = InstallSetup.WaitFor<CompletionEventData>(h => manager.SystemChecksComplete += h, () => manager.RunSystemChecks(true));
+            CompletionEventData checks = InitializeAndRunSystemChecks(setup);
 
             Assert.Equal(ReturnStatusType.Fail, checks.Status);
             Assert.False(manager.IsUserErrorPresent);
+        }
+
+        [Fact]
+        public void MinimumOnlySystemKeepsTheCriticalFeaturesAvailable()
+        {
+            // Firmware is critical but not preselected: it stays available without being selected.
+            string data = Path.Combine(m_fixture.Initialized.Folder, "FirmwarePDUEngineData.xml");
+            File.WriteAllText(data, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDUEngineData.xml"))
+                .Replace("<!-- Last", "<InstallablePDU PDUName=\"Firmware\" IsCritical=\"true\" IsCustomerVisibleAtInstall=\"true\" /><!-- Last"));
+            InstallSetup setup = new InstallSetup(config => config.Replace("<SystemCondition Platform=\"Win32NT\" MinVersion=\"6.1\" MaxVersion=\"6.1.99999\" Is64Bit=\"false\" />",
+                "<SystemCondition Platform=\"Unix\" />"), "/PDUEngineData=" + data);
+            InstallManager manager = setup.Manager;
+            CompletionEventData checks = InitializeAndRunSystemChecks(setup);
+
+            Assert.Equal(ReturnStatusType.Success, checks.Status);
+            Assert.True(manager.IsForcedMinimumInstall);
+            Assert.Equal(new[] { "Firmware", "PrintDriver" }, manager.InstallFeaturesAvailable.Select(f => f.Name));
+            Assert.Equal(new[] { "PrintDriver" }, manager.InstallFeaturesSelected.Select(f => f.Name));
         }
 
         [Fact]

@@ -228,6 +228,7 @@ namespace IXVEVO.InstallManager.CSI
             }
 
             m_logger.LogInfo("Creating the channel for the first time.  This will be done on a seperate worker thread.", LogCat.InstallManager);
+            m_channelInitiallyCreated = false;
             System.Threading.ThreadPool.QueueUserWorkItem(o => CreateChannel());
 
             return bResults;
@@ -285,6 +286,7 @@ namespace IXVEVO.InstallManager.CSI
                 if (m_difxServiceProxy.State == System.ServiceModel.CommunicationState.Faulted)
                 {
                     m_logger.LogInfo("Oops, channel is faulted, recreating", LogCat.InstallManager);
+                    m_difxServiceProxy.Abort();
                     m_difxServiceProxy = m_difxServicePipeFactory.CreateChannel();
                     m_difxServiceProxy.OperationTimeout = m_timeOut;
                     m_logger.LogInfo("Channel is fixed", LogCat.InstallManager);

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using System.ComponentModel;
 using IXVEVO.CommonTools.CSI;
 using System.Diagnostics;
@@ -14,6 +15,8 @@ namespace IXVEVO.InstallManager.CSI
     {
         const string m_serviceName = "jalrevioServiceMarshaller";
         Process m_serviceProcess;
+        Task<string> m_serviceOutput;
+        Task<string> m_serviceErrorOutput;
         ILogger m_logger;
         int m_numberOfSecondsBeforeKill = 8;
         int m_waitInterval = 2;
@@ -99,11 +102,26 @@ namespace IXVEVO.InstallManager.CSI
             //if it's already running but we don't know about it, then kill it.
             foreach(Process proc in serviceProcesses)
             {
-                proc.Kill();
-                m_logger.LogError("existing Service detected, killed it", LogCat.InstallManager);
+                try
+                {
+                    proc.Kill();
+                    m_logger.LogError("existing Service detected, killed it", LogCat.InstallManager);
+                }
+                catch (Exception ex) when (ex is InvalidOperationException || ex is Win32Exception)
+                {
+                    m_logger.LogError(ex, LogCat.InstallManager);
+                }
+                finally
+                {
+                    proc.Dispose();
+                }
             }
 
             //start the service.
+            if (null != m_serviceProcess)
+            {
+                m_serviceProcess.Dispose();
+            }
             m_serviceProcess = new Process();
             ProcessStartInfo processStartInfo = new ProcessStartInfo(m_serviceName + ".exe", eventName);
 
@@ -124,11 +142,15 @@ namespace IXVEVO.InstallManager.CSI
                 if (retVal)
                 {
                     m_smState = ServiceMarshallerState.Started;
+                    //read the output while it runs, so that a full pipe never blocks the service.
+                    m_serviceOutput = m_serviceProcess.StandardOutput.ReadToEndAsync();
+                    m_serviceErrorOutput = m_serviceProcess.StandardError.ReadToEndAsync();
                 }
             }
             catch (Win32Exception win32e)
             {
                 m_logger.LogError(win32e, LogCat.InstallManager);
+                m_serviceProcess = null; //never started: IsRunning() can't ask it HasExited.
                 //It was likely eaten by delegation to BPM. 
                 //ignore and let exe requests go.
             }
@@ -183,7 +205,7 @@ namespace IXVEVO.InstallManager.CSI
                     toWaitFor += m_waitInterval;
                 }
                 m_logger.LogInfo("Service Output: ", LogCat.InstallManager);
-                m_logger.LogInfo(Environment.NewLine + m_serviceProcess.StandardOutput.ReadToEnd(), LogCat.InstallManager);
+                m_logger.LogInfo(Environment.NewLine + m_serviceOutput.Result + m_serviceErrorOutput.Result, LogCat.InstallManager);
                 m_logger.LogInfo("ServiceStopped", LogCat.InstallManager);
 
                 m_smState = ServiceMarshallerState.Stopped;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using IXVEVO.CommonTools.CSI;
 
 namespace IXVEVO.InstallManager.CSI
@@ -22,14 +23,26 @@ namespace IXVEVO.InstallManager.CSI
         }
 
         /// <summary>
-        /// Deletes the named shortcut in the folder if it is there.
+        /// Deletes the named shortcut in the folder if it is there, trying again up to retries times (a second apart)
+        /// while the file is in use.
         /// </summary>
         public void DeleteShortcut(string folder, string shortcutName, int retries)
         {
             string path = Path.Combine(folder ?? string.Empty, shortcutName);
             if (File.Exists(path))
             {
-                File.Delete(path);
+                for (int attempt = 0; ; attempt++)
+                {
+                    try
+                    {
+                        File.Delete(path);
+                        break;
+                    }
+                    catch (IOException) when (attempt < retries)
+                    {
+                        Thread.Sleep(1000);
+                    }
+                }
                 m_logger.LogInfo("Deleted shortcut " + path, LogCat.InstallManager);
             }
             else

@@ -821,9 +821,9 @@ namespace IXVEVO.InstallManager.CSI
             var retVal = false;
             if (printerFriendlyName != null)
             {
-                m_logger.LogInfo("Attempting to Disable SNP on Printer = " + this.PrinterFriendlyName, LogCat.InstallProfile);
+                m_logger.LogInfo("Attempting to Disable SNP on Printer = " + printerFriendlyName, LogCat.InstallProfile);
                 // Disable SNP by adding a registry key to the OXPd Settings folder
-                if (m_registryManipulator.SetSNPAlertsSettingToDisabled(this.PrinterFriendlyName))
+                if (m_registryManipulator.SetSNPAlertsSettingToDisabled(printerFriendlyName))
                 {
                     m_logger.LogInfo("Successfully wrote registry key to disable SNP.", LogCat.SampleDebug);
                     retVal = true;
@@ -1001,6 +1001,7 @@ namespace IXVEVO.InstallManager.CSI
             var unusedPDUEngines = new ArrayList();
 
             bool fatalError = false;
+            bool anyEngineActivated = false;
             var pduEngineList = GetFullPDUEngineList();
 
             foreach (IPDUEngine engine in pduEngineList)
@@ -1016,6 +1017,7 @@ namespace IXVEVO.InstallManager.CSI
                         break;
                     case ReturnStatusType.Success:
                         UpdateNumSteps(engine);
+                        anyEngineActivated = true;
                         break;
                 }
 
@@ -1033,6 +1035,10 @@ namespace IXVEVO.InstallManager.CSI
             {
                 CleanUpUnusedPDUEngines(unusedPDUEngines);
                 BuildFeatureList();
+                if (anyEngineActivated)
+                {
+                    rtnVal = ReturnStatusType.Success;
+                }
             }
 
             return rtnVal;

@@ -2797,6 +2797,11 @@ namespace IXVEVO.InstallManager.CSI
                 if (launchOnNewThread)
                 {
                     StartThreadWatchDogTimer(StatusEventType.Install, m_installerConfig.InstallationInfo.InstallThreadTimeoutSeconds);
+                    if (m_isInstallComplete)
+                    {
+                        m_isInstallComplete = false;
+                        m_installThread = new Thread(new ThreadStart(ThreadedInstall));
+                    }
                     m_installThread.Start();
                     returnStatus = ReturnStatusType.InProgress;
                 }
@@ -2971,7 +2976,7 @@ namespace IXVEVO.InstallManager.CSI
                 {
                     m_logger.LogError("Could not start serviceMarshaller, returning failure", LogCat.Solo);
                     returnStatus = ReturnStatusType.Fail;
-                    FireUninstallCompleteEvent("Cleanup", new CompletionEventData(StatusEventType.Cleanup, returnStatus));
+                    FireCleanupCompleteEvent("Cleanup", new CompletionEventData(StatusEventType.Cleanup, returnStatus));
                 }
 
                 m_smEvent.CloseEvent();
@@ -4595,8 +4600,17 @@ namespace IXVEVO.InstallManager.CSI
 
             try
             {
-                m_pduManager.Uninstall();
-                m_connectionManager.Uninstall();
+                uninstallReturnStatus = m_pduManager.Uninstall();
+                ReturnStatusType cmUninstallReturnStatus = m_connectionManager.Uninstall();
+
+                if (cmUninstallReturnStatus == ReturnStatusType.Fail)
+                {
+                    uninstallReturnStatus = ReturnStatusType.Fail;
+                }
+                else if (uninstallReturnStatus == ReturnStatusType.Success && cmUninstallReturnStatus == ReturnStatusType.Warning)
+                {
+                    uninstallReturnStatus = ReturnStatusType.Warning;
+                }
             }
             catch (Exception ex)
             {
@@ -4798,7 +4812,7 @@ namespace IXVEVO.InstallManager.CSI
                 }
             }
 
-            newFeatures.Clear();
+            newFeatures = new List<CustomerVisibleFeature>();
             if (InstallFeaturesSelected != null)
             {
                 if (InstallFeaturesSelected.Count != 0)

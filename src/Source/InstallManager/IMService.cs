@@ -34,6 +34,7 @@ namespace IXVEVO.InstallManager.CSI
 
             MessageBox.Show("Click OK to terminate.", "IMService is active!", MessageBoxButtons.OK,
                 MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+            serviceHost.Close();
             return 0;
         }
 

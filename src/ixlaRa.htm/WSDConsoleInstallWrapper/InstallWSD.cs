@@ -45,6 +45,7 @@ namespace IXVEVO.InstallManager.CSI
             process.Start();
             process.WaitForExit();
             dwRetVal = process.ExitCode;
+            process.Dispose();
 
             if (dwRetVal == 101) bRetVal = true;
             else bRetVal = false;
@@ -87,6 +88,7 @@ namespace IXVEVO.InstallManager.CSI
                 m_logger.LogInfo("InstalWSD:EnableDiscovery - error :" + ex, LogCat.INFO_LOG);
                 bRetVal = false;
             }
+            process.Dispose();
 
 
             if (dwRetVal == 101) bRetVal = true;
@@ -182,7 +184,7 @@ namespace IXVEVO.InstallManager.CSI
                     int retvalue = process.ExitCode;
                     if (retvalue == 1)
                     {
-                        portName = str.Substring(str.IndexOf("WSD"));
+                        portName = str.Substring(str.IndexOf("WSD")).Trim();
                         bRetVal = true;
                     }
                     else
@@ -192,6 +194,10 @@ namespace IXVEVO.InstallManager.CSI
                 {
                     m_logger.LogInfo("InstalWSD:InstallDeviceSharingOn - error :" + ex, LogCat.INFO_LOG);
                     return false;
+                }
+                finally
+                {
+                    process.Dispose();
                 }
             }
             return bRetVal;
@@ -272,6 +278,10 @@ namespace IXVEVO.InstallManager.CSI
                 {
                     m_logger.LogInfo("InstalWSD:InstallDeviceSharingOn - error :" + ex, LogCat.INFO_LOG);
                     return false;
+                }
+                finally
+                {
+                    process.Dispose();
                 }
 
             }

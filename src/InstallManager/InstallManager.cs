@@ -21,7 +21,7 @@ namespace IXVEVO.InstallManager.CSI
     /// This class implements the InstallManager Interface.  The Install Manage is used to communicate with the 
     /// Status Manager, PDU Manager, and Connection Manager.  The InstallManager receives all status events from
     /// the various managers and includes them in a single event that the UI or Console client can consume.  In 
-    /// addition, the GalraRo provide a status event that is specific to each state in the Install State Flow.  A 
+    /// addition, the InstallManager provide a status event that is specific to each state in the Install State Flow.  A 
     /// given client may use all, some, or none of the events---depending on the needs of the client.
     /// 
     /// </summary>
@@ -209,7 +209,7 @@ namespace IXVEVO.InstallManager.CSI
         }
 
         /// <summary>
-        /// This property indicates if the GalraRo detected installation data.
+        /// This property indicates if the InstallManager detected installation data.
         /// </summary>
         public bool IsReLaunch
         {
@@ -1286,7 +1286,7 @@ namespace IXVEVO.InstallManager.CSI
         }
 
         /// <summary>
-        /// This indicates whether the operation the GalraRo is running on a thread
+        /// This indicates whether the operation the InstallManager is running on a thread
         /// can be canceled.  No operation can be canceled when it is in dialog with the device.
         /// </summary>
         public bool CanCancel
@@ -1730,7 +1730,7 @@ namespace IXVEVO.InstallManager.CSI
         #region Public Methods
 
         /// <summary>
-        /// Initializes the galraro and all subordinate managers.  This methods
+        /// Initializes the InstallManager and all subordinate managers.  This methods
         /// must be called before any other methods on the instance are called.
         /// </summary>
         [OperationContract]
@@ -1870,7 +1870,7 @@ namespace IXVEVO.InstallManager.CSI
             }
             else
             {
-                m_logger.LogInfo("GalraRo already Initialized", LogCat.Solo);
+                m_logger.LogInfo("InstallManager already Initialized", LogCat.Solo);
 
                 returnStatus = ReturnStatusType.Success;
             }
@@ -1890,8 +1890,8 @@ namespace IXVEVO.InstallManager.CSI
         }
 
         /// <summary>
-        /// This method allows an GalraRo client to place a user error code on the stack in
-        /// the GalraRo.  This will cause the GalraRo to return a warning on some
+        /// This method allows an InstallManager client to place a user error code on the stack in
+        /// the InstallManager.  This will cause the InstallManager to return a warning on some
         /// operation.  The stack position and string to display to the user will be returned to
         /// the client when a user call RetrieveUserErrorStrings().
         /// </summary>
@@ -3128,7 +3128,7 @@ namespace IXVEVO.InstallManager.CSI
         }
 
         /// <summary>
-        /// This method should be called whenever the GalraRo requests that a status
+        /// This method should be called whenever the InstallManager requests that a status
         /// event be sent to its client. This method is used to get the title associated with
         /// the user message string.
         /// </summary>
@@ -3141,9 +3141,9 @@ namespace IXVEVO.InstallManager.CSI
         }
 
         /// <summary>
-        /// This method should be called whenever the GalraRo requests that a status
+        /// This method should be called whenever the InstallManager requests that a status
         /// event be sent to its client. This method is used to retrieve the list of the user message 
-        /// strings that were placed on a stack during galraro execution.  The last string
+        /// strings that were placed on a stack during InstallManager execution.  The last string
         /// in the list is the latest in time.
         /// </summary>
         /// <returns>A user error string.</returns>
@@ -3197,8 +3197,8 @@ namespace IXVEVO.InstallManager.CSI
         }
 
         /// <summary>
-        /// This method is used to cancel an galraro operation that may be executing on this thread
-        /// or one of the other threads that the galraro has spawned.
+        /// This method is used to cancel an InstallManager operation that may be executing on this thread
+        /// or one of the other threads that the InstallManager has spawned.
         /// </summary>
         /// <returns>A value from the Return Status Type enum.</returns>
         [OperationContract]

@@ -586,8 +586,8 @@ namespace IXVEVO.InstallManager.CSI
                 m_logger.LogInfo("In FinishInstall(), added Post Install CVF to dictionary: " + cvf.Name, LogCat.InstallProfile);
             }
 
-            var newpipaf = new List<CustomerVisibleFeature>();
-            var newpipsf = new List<CustomerVisibleFeature>();
+            var newPostInstallFeaturesAvailable = new List<CustomerVisibleFeature>();
+            var newPostInstallFeaturesSelected = new List<CustomerVisibleFeature>();
 
             // Loop through installablePDUList so that we can check for dependencies and see if 
             // newly installed PDUs or ones that were already present prior to install.
@@ -621,12 +621,12 @@ namespace IXVEVO.InstallManager.CSI
                         if (availablePostInstallCvfLookup.ContainsKey(instPDU.PDUName))
                         {
                             tempCVF = availablePostInstallCvfLookup[instPDU.PDUName];
-                            newpipaf.Add(tempCVF.Clone());
+                            newPostInstallFeaturesAvailable.Add(tempCVF.Clone());
                             m_logger.LogInfo("Added Post Install CVF to new m_postInstallFeaturesAvailable list: " + tempCVF.Name, LogCat.InstallProfile);
 
                             if (tempCVF.IsSelected)
                             {
-                                newpipsf.Add(tempCVF.Clone());
+                                newPostInstallFeaturesSelected.Add(tempCVF.Clone());
                                 m_logger.LogInfo("Post Install CVF was selected, so added to new m_postInstallFeaturesSelected list: " + tempCVF.Name, LogCat.InstallProfile);
                             }
                         }
@@ -634,8 +634,8 @@ namespace IXVEVO.InstallManager.CSI
                 }
             }
 
-            m_postInstallFeaturesAvailable = newpipaf;
-            m_postInstallFeaturesSelected = newpipsf;
+            m_postInstallFeaturesAvailable = newPostInstallFeaturesAvailable;
+            m_postInstallFeaturesSelected = newPostInstallFeaturesSelected;
 
 
             m_logger.LogInfo("Returning ", LogCat.InstallProfile);

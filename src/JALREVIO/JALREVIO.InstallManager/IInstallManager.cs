@@ -111,7 +111,7 @@ namespace IXVEVO.InstallManager.CSI
 
         /// <summary>
         /// First step in install process.  This method sets all of the default
-        /// properties on the galraro in preparation for installation.
+        /// properties on the InstallManager in preparation for installation.
         /// </summary>
         /// <returns>A ReturnStatus object indicating the success or failure of the method.</returns>
         ReturnStatusType Initialize();

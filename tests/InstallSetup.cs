@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
-// The jobs share the marshaller, the stand-ins' state and port 8080: the tests run one after the other.
+// The tests share the marshaller, the stand-ins' state and port 8080: the tests run one after the other.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace IXVEVO.InstallManager.CSI.Tests

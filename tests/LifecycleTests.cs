@@ -58,14 +58,14 @@ namespace IXVEVO.InstallManager.CSI.Tests
     }
 
     /// <summary>
-    /// The jobs around the install flow: the service, failing starts and system checks, uninstall, cancel,
+    /// What goes on around the install flow: the service, failing starts and system checks, uninstall, cancel,
     /// user errors, relaunch detection and reboot.
     /// </summary>
-    public class JobLifecycleTests : IClassFixture<LifecycleFixture>
+    public class LifecycleTests : IClassFixture<LifecycleFixture>
     {
         private readonly LifecycleFixture m_fixture;
 
-        public JobLifecycleTests(LifecycleFixture fixture)
+        public LifecycleTests(LifecycleFixture fixture)
         {
             m_fixture = fixture;
         }

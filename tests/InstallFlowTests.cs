@@ -68,14 +68,14 @@ namespace IXVEVO.InstallManager.CSI.Tests
     }
 
     /// <summary>
-    /// The jobs of the install flow, each asserting on what its phase produced.
+    /// The phases of the install flow, each asserting on what its phase produced.
     /// </summary>
-    public class JobFlowTests : IClassFixture<InstallFlow>
+    public class InstallFlowTests : IClassFixture<InstallFlow>
     {
         private readonly InstallFlow m_flow;
         private readonly InstallManager m_im;
 
-        public JobFlowTests(InstallFlow flow)
+        public InstallFlowTests(InstallFlow flow)
         {
             m_flow = flow;
             m_im = flow.Setup.Manager;

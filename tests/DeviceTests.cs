@@ -10,11 +10,11 @@ using Xunit;
 namespace IXVEVO.InstallManager.CSI.Tests
 {
     /// <summary>
-    /// The device jobs through the InstallManager as ClientMain composes it, over the shipped DeviceData.xml:
+    /// The device operations through the InstallManager as ClientMain composes it, over the shipped DeviceData.xml:
     /// network discovery, network print path, WSOW, PnP and smart install on one initialized InstallManager;
     /// wireless setup and the Connections option on InstallManagers of their own.
     /// </summary>
-    public class JobDeviceTests : IClassFixture<JobDeviceTests.Initialized>
+    public class DeviceTests : IClassFixture<DeviceTests.Initialized>
     {
         /// <summary>
         /// One InstallManager initialized for the tests of the class.
@@ -39,7 +39,7 @@ namespace IXVEVO.InstallManager.CSI.Tests
         private readonly Initialized m_fixture;
         private readonly InstallManager m_manager;
 
-        public JobDeviceTests(Initialized fixture)
+        public DeviceTests(Initialized fixture)
         {
             m_fixture = fixture;
             m_manager = fixture.Setup.Manager;
@@ -152,7 +152,7 @@ namespace IXVEVO.InstallManager.CSI.Tests
         [Fact]
         public void WirelessSetupOfTheUsbPrinterFromThePcsNetwork()
         {
-            string data = Path.Combine(Path.GetTempPath(), "JobDeviceTests_" + Guid.NewGuid().ToString("N") + ".xml");
+            string data = Path.Combine(Path.GetTempPath(), "DeviceTests_" + Guid.NewGuid().ToString("N") + ".xml");
             File.WriteAllText(data, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceData.xml"))
                 .Replace("RadioOn=\"true\"", "RadioOn=\"false\""));
             try

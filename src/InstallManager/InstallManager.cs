@@ -2115,8 +2115,8 @@ namespace IXVEVO.InstallManager.CSI
             m_canCancel = true;
             if (m_isInitialized)
             {
-                double currentFreeBytes = m_diskSpace.GetFreeSpaceMB(m_installDrive);
-                m_logger.LogInfo("Free Disk Space available (MB):  " + currentFreeBytes, LogCat.Solo);
+                double currentFreeMB = m_diskSpace.GetFreeSpaceMB(m_installDrive);
+                m_logger.LogInfo("Free Disk Space available (MB):  " + currentFreeMB, LogCat.Solo);
 
                 if (launchOnNewThread)
                 {
@@ -2442,7 +2442,7 @@ namespace IXVEVO.InstallManager.CSI
         {
             m_logger.LogInfo("Entry.", LogCat.Solo);
             
-            bool isStatusEventSent = false;
+            bool isDiscoveryEnabled = false;
             bool isPortSet = false;
 
             if (m_isInitialized)
@@ -2478,8 +2478,8 @@ namespace IXVEVO.InstallManager.CSI
 
                             if (EnableDiscovery == 1)
                             {
-                                isStatusEventSent = installWSD.EnableDiscovery();
-                                m_logger.LogInfo("Trying to enable discovery. Enabled = " + isStatusEventSent, LogCat.Solo);
+                                isDiscoveryEnabled = installWSD.EnableDiscovery();
+                                m_logger.LogInfo("Trying to enable discovery. Enabled = " + isDiscoveryEnabled, LogCat.Solo);
                             }
                         }
 
@@ -2499,7 +2499,7 @@ namespace IXVEVO.InstallManager.CSI
                         }
                     }
                     
-                    if (!isStatusEventSent)
+                    if (!isDiscoveryEnabled)
                     {
                         m_logger.LogInfo("WSD Install with Direct IP.", LogCat.Solo);
                         isPortSet = installWSD.InstallDeviceSharingOff(networkDevice.IPv4Address, networkDevice.HardwareAddress, string.Empty, ref portName);
@@ -2883,8 +2883,8 @@ namespace IXVEVO.InstallManager.CSI
                     m_connectionManager.Shutdown();
                 }
 
-                double currentFreeBytes = m_diskSpace.GetFreeSpaceMB(m_installDrive);
-                m_logger.LogInfo("Free Disk Space available (MB):  " + currentFreeBytes, LogCat.Solo);
+                double currentFreeMB = m_diskSpace.GetFreeSpaceMB(m_installDrive);
+                m_logger.LogInfo("Free Disk Space available (MB):  " + currentFreeMB, LogCat.Solo);
             }
             else
             {
@@ -4423,7 +4423,7 @@ namespace IXVEVO.InstallManager.CSI
 
             this.SubscribeToPDUMgrEvents();
 
-            ReturnStatusType networkPrintPathReturnStatus = ReturnStatusType.Success;
+            ReturnStatusType installReturnStatus = ReturnStatusType.Success;
 
             try
             {
@@ -4446,12 +4446,12 @@ namespace IXVEVO.InstallManager.CSI
 
                     if (m_connectionManager.IsDeviceInDirectPrintMode(m_networkDeviceToInstall))
                     {
-                        networkPrintPathReturnStatus = ReturnStatusType.Fail;
+                        installReturnStatus = ReturnStatusType.Fail;
                         m_logger.LogError("Device is in Direct Print Mode, stopping the install.", LogCat.Solo);
                     }
                     else
                     {
-                        networkPrintPathReturnStatus = this.BuildNetworkPrintPath(m_networkDeviceToInstall);
+                        installReturnStatus = this.BuildNetworkPrintPath(m_networkDeviceToInstall);
                         m_installPercentComplete += 1;
                         FireStatusEvent("Install", fakeData);
 
@@ -4463,7 +4463,7 @@ namespace IXVEVO.InstallManager.CSI
                     }
                 }
 
-                if (networkPrintPathReturnStatus.Equals(ReturnStatusType.Success))
+                if (installReturnStatus.Equals(ReturnStatusType.Success))
                 {
                     Installer_NetworkPrinterPort installerPortUsed = new Installer_NetworkPrinterPort();
 
@@ -4480,19 +4480,19 @@ namespace IXVEVO.InstallManager.CSI
 
                     m_pduManager.PrinterPort = installerPortUsed;
 
-                    networkPrintPathReturnStatus = m_pduManager.Install();
+                    installReturnStatus = m_pduManager.Install();
                     m_installPercentComplete = 98;
                     FireStatusEvent("Install", fakeData);
 
                     //If print port correctly configured, FinishInstall to save install data.
-                    if (networkPrintPathReturnStatus.Equals(ReturnStatusType.Success))
+                    if (installReturnStatus.Equals(ReturnStatusType.Success))
                     {
                         m_installPercentComplete = m_maximumPercentCompleteDisplayed;
                         FireStatusEvent("Install", fakeData);
                         FinishInstall();
                     }
 
-                    m_logger.InstallReportInfo("InstallStatus=" + networkPrintPathReturnStatus);
+                    m_logger.InstallReportInfo("InstallStatus=" + installReturnStatus);
                 }
 
                 this.StopStatusEventUpdateTimer();
@@ -4506,7 +4506,7 @@ namespace IXVEVO.InstallManager.CSI
             }
 
             this.UnSubscribeToPDUMgrEvents();
-            this.FireInstallCompleteEvent("Install", new CompletionEventData(StatusEventType.Install, networkPrintPathReturnStatus));
+            this.FireInstallCompleteEvent("Install", new CompletionEventData(StatusEventType.Install, installReturnStatus));
             this.StopThreadWatchDogTimer();
             m_canCancel = true;
             m_logger.LogInfo("Install() thread is complete.", LogCat.Solo);
@@ -4867,7 +4867,7 @@ namespace IXVEVO.InstallManager.CSI
 
         private bool IsNetworkConnectionSpecified()
         {
-            bool isNetworkConnected = false;
+            bool isNetworkConnectionSpecified = false;
             
             if (m_installerConfig.ConnectionItems.IsNotNull())
             {
@@ -4878,13 +4878,13 @@ namespace IXVEVO.InstallManager.CSI
                         if (connectionItem.ConnectionType.Equals(DeviceConnectionType.WiredNetwork) ||
                             connectionItem.ConnectionType.Equals(DeviceConnectionType.Wireless))
                         {
-                            isNetworkConnected = true;
+                            isNetworkConnectionSpecified = true;
                         }
                     }
                 }
             }
-            m_logger.LogInfo("Returning: " + isNetworkConnected, LogCat.Solo);
-            return isNetworkConnected;
+            m_logger.LogInfo("Returning: " + isNetworkConnectionSpecified, LogCat.Solo);
+            return isNetworkConnectionSpecified;
         }
 
         private bool DoesRecoveryShortCutExist()
@@ -4938,14 +4938,14 @@ namespace IXVEVO.InstallManager.CSI
                     {
                         guidLength = Guid.NewGuid().ToString().Length;
                         int idStart = (existingFilePath.Length - guidLength - 4);
-                        string installationFileName = existingFilePath.Substring(idStart, guidLength);
+                        string existingInstallationId = existingFilePath.Substring(idStart, guidLength);
                         if (existingFilePath.Contains(instanceVersion) && existingFilePath.Contains(instanceID))
                         {
                             psuedoInstalled = true;
-                            installationId = installationFileName;
+                            installationId = existingInstallationId;
                             break;
                         }
-                        m_logger.InstallReportInfo("PreviousInstallationId=" + installationFileName);
+                        m_logger.InstallReportInfo("PreviousInstallationId=" + existingInstallationId);
                     }
                 }
                  
@@ -4962,10 +4962,7 @@ namespace IXVEVO.InstallManager.CSI
         {
             Guid g = Guid.NewGuid();
             string fileName = prefix + g.ToString().ToUpper();
-            string FilePath;
-            FilePath = Path.Combine(filePath, fileName + ".txt");
-            FileStream fs = File.Create(FilePath);
-            fs.Close();
+            File.Create(Path.Combine(filePath, fileName + ".txt")).Close();
             return (g.ToString().ToUpper());
         }
     }

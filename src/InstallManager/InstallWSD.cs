@@ -103,8 +103,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <returns>True if discovery is successfully disabled. Else return false</returns>
         public bool DisableDiscovery()
         {
-            bool bRetVal = true;
-            return bRetVal;
+            return true;
         }
 
         /// <summary>
@@ -115,12 +114,9 @@ namespace IXVEVO.InstallManager.CSI
         /// <param name="portName">port name in registry path that this function found</param>
         public bool InstallDeviceSharingOff(string ipAddress, string hardwareID, string guid, ref string portName)
         {
-            bool bRetVal = false;
-
             m_logger.LogInfo("InstalWSD:InstallDeviceSharingOff with IP Address: " + ipAddress, LogCat.INFO_LOG);
             m_logger.LogInfo("InstalWSD:InstallDeviceSharingOff Current directory: " + Path.GetDirectoryName(Application.ExecutablePath), LogCat.INFO_LOG);
-            bRetVal = StartProcess(ipAddress, hardwareID, guid, "DIRECTED_INSTALL", ref portName);
-            return bRetVal;
+            return StartProcess(ipAddress, hardwareID, guid, "DIRECTED_INSTALL", ref portName);
         }
 
         /// <summary>
@@ -131,12 +127,9 @@ namespace IXVEVO.InstallManager.CSI
         /// <param name="portName">port name in registry path that this function found</param>
         public bool InstallDeviceSharingOn(string ipAddress, string hardwareID, string guid, ref string portName)
         {
-            bool bRetVal = false;
-
             m_logger.LogInfo("InstalWSD:InstallDeviceSharingOn with IP Address: " + ipAddress, LogCat.INFO_LOG);
             m_logger.LogInfo("InstalWSD:InstallDeviceSharingOn Current directory: " + Path.GetDirectoryName(Application.ExecutablePath), LogCat.INFO_LOG);
-            bRetVal = StartProcess(ipAddress, hardwareID, guid, "INSTALL", ref portName);
-            return bRetVal;
+            return StartProcess(ipAddress, hardwareID, guid, "INSTALL", ref portName);
         }
 
         /// <summary>
@@ -152,7 +145,7 @@ namespace IXVEVO.InstallManager.CSI
             bool bRetVal=false;
             Process process = new Process();
             ProcessStartInfo processInfo;
-            string str=string.Empty;
+            string toolOutput = string.Empty;
             string strArgument = string.Empty;
 
             if (!string.IsNullOrEmpty(ipAddress))
@@ -176,15 +169,13 @@ namespace IXVEVO.InstallManager.CSI
                     processInfo.UseShellExecute = false;
                     processInfo.CreateNoWindow = true;
                     processInfo.RedirectStandardError = true;
-                    processInfo.RedirectStandardOutput = true;
                     process.StartInfo = processInfo;
                     process.Start();
-                    str = process.StandardOutput.ReadToEnd();
+                    toolOutput = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
-                    int retvalue = process.ExitCode;
-                    if (retvalue == 1)
+                    if (process.ExitCode == 1)
                     {
-                        portName = str.Substring(str.IndexOf("WSD")).Trim();
+                        portName = toolOutput.Substring(toolOutput.IndexOf("WSD")).Trim();
                         bRetVal = true;
                     }
                     else
@@ -268,8 +259,7 @@ namespace IXVEVO.InstallManager.CSI
                     process.StartInfo = processStartInfo;
                     process.Start();
                     process.WaitForExit();
-                    int retvalue = process.ExitCode;
-                    if (retvalue == 1)
+                    if (process.ExitCode == 1)
                         bRetVal = true;
                     else
                         bRetVal = false;

@@ -184,12 +184,12 @@ namespace IXVEVO.InstallManager.CSI
             try
             {
                 //give the Service Marshaller some time to stop.
-                int toWaitFor = 0;
+                int secondsWaited = 0;
 
                 while (!m_serviceProcess.HasExited)
                 {
                     //take a nap and then check again.
-                    if (toWaitFor > m_numberOfSecondsBeforeKill)
+                    if (secondsWaited > m_numberOfSecondsBeforeKill)
                     {
                         //time to kill it.
                         m_logger.LogWarning("Request to Stop Service, Process has not exited. Attempting to Kill.", LogCat.InstallManager);
@@ -200,9 +200,9 @@ namespace IXVEVO.InstallManager.CSI
                         }
                         break;
                     }
-                    m_logger.LogInfo("Waiting for service to exit " + toWaitFor.ToString(), LogCat.InstallManager);
+                    m_logger.LogInfo("Waiting for service to exit " + secondsWaited.ToString(), LogCat.InstallManager);
                     m_serviceProcess.WaitForExit(m_waitInterval * 1000);
-                    toWaitFor += m_waitInterval;
+                    secondsWaited += m_waitInterval;
                 }
                 m_logger.LogInfo("Service Output: ", LogCat.InstallManager);
                 m_logger.LogInfo(Environment.NewLine + m_serviceOutput.Result + m_serviceErrorOutput.Result, LogCat.InstallManager);

@@ -899,7 +899,6 @@ namespace IXVEVO.InstallManager.CSI
             if (m_installablePDUList != null)
             {
                 string originalLocName;
-                CustomerVisibleFeature cvf;
                 foreach (InstallablePDU pdu in m_installablePDUList)
                 {
                     originalLocName = pdu.LocalizedName;
@@ -908,9 +907,8 @@ namespace IXVEVO.InstallManager.CSI
                     {
                         if (InstallFeaturesAvailable != null)
                         {
-                            foreach (CustomerVisibleFeature tempCVF in InstallFeaturesAvailable)
+                            foreach (CustomerVisibleFeature cvf in InstallFeaturesAvailable)
                             {
-                                cvf = tempCVF;
                                 if (cvf.Name.Equals(pdu.PDUName))
                                 {
                                     cvf.LocalizedName = pdu.LocalizedName;
@@ -920,9 +918,8 @@ namespace IXVEVO.InstallManager.CSI
 
                         if (InstallFeaturesSelected != null)
                         {
-                            foreach (CustomerVisibleFeature tempCVF in InstallFeaturesSelected)
+                            foreach (CustomerVisibleFeature cvf in InstallFeaturesSelected)
                             {
-                                cvf = tempCVF;
                                 if (cvf.Name.Equals(pdu.PDUName))
                                 {
                                     cvf.LocalizedName = pdu.LocalizedName;
@@ -932,9 +929,8 @@ namespace IXVEVO.InstallManager.CSI
 
                         if (PostInstallFeaturesAvailable != null)
                         {
-                            foreach (CustomerVisibleFeature tempCVF in PostInstallFeaturesAvailable)
+                            foreach (CustomerVisibleFeature cvf in PostInstallFeaturesAvailable)
                             {
-                                cvf = tempCVF;
                                 if (cvf.Name.Equals(pdu.PDUName))
                                 {
                                     cvf.LocalizedName = pdu.LocalizedName;
@@ -945,9 +941,8 @@ namespace IXVEVO.InstallManager.CSI
 
                         if (PostInstallFeaturesSelected != null)
                         {
-                            foreach (CustomerVisibleFeature tempCVF in PostInstallFeaturesSelected)
+                            foreach (CustomerVisibleFeature cvf in PostInstallFeaturesSelected)
                             {
-                                cvf = tempCVF;
                                 if (cvf.Name.Equals(pdu.PDUName))
                                 {
                                     cvf.LocalizedName = pdu.LocalizedName;
@@ -1093,8 +1088,6 @@ namespace IXVEVO.InstallManager.CSI
 
             CustomerVisibleFeature tempCVFInstall;
             CustomerVisibleFeature tempCVFPostInstall;
-            CustomerVisibleFeature clonedCVFInstall;
-            CustomerVisibleFeature clonedCVFPostInstall;
 
             foreach (InstallablePDU instPDU in m_installablePDUList)
             {
@@ -1123,8 +1116,7 @@ namespace IXVEVO.InstallManager.CSI
                     m_installFeaturesAvailable.Add(tempCVFInstall);
                     if (instPDU.IsSelected == true)
                     {
-                        clonedCVFInstall = tempCVFInstall.Clone();
-                        m_installFeaturesSelected.Add(clonedCVFInstall);
+                        m_installFeaturesSelected.Add(tempCVFInstall.Clone());
                     }
 
                 }
@@ -1165,8 +1157,7 @@ namespace IXVEVO.InstallManager.CSI
                     m_postInstallFeaturesAvailable.Add(tempCVFPostInstall);
                     if (instPDU.IsSelected == true)
                     {
-                        clonedCVFPostInstall = tempCVFPostInstall.Clone();
-                        m_postInstallFeaturesSelected.Add(clonedCVFPostInstall);
+                        m_postInstallFeaturesSelected.Add(tempCVFPostInstall.Clone());
                     }
                 }
             }
@@ -1272,9 +1263,8 @@ namespace IXVEVO.InstallManager.CSI
 
                         if (instPDU.DependentUponPDU.IsNotNull() && (instPDU.DependentUponPDU.Count > 0))
                         {
-                            foreach (string aString in instPDU.DependentUponPDU)
+                            foreach (string dependencyName in instPDU.DependentUponPDU)
                             {
-                                var dependencyName = aString;
                                 if (installablePduLookup.ContainsKey(dependencyName))
                                 {
                                     var depPDU = installablePduLookup[dependencyName];
@@ -1299,9 +1289,8 @@ namespace IXVEVO.InstallManager.CSI
                         {
                             bool allDepdendenciesFoundInStandardConfigXml = true;
 
-                            foreach (string aString in instPDU.DependentUponPDU)
+                            foreach (string dependencyName in instPDU.DependentUponPDU)
                             {
-                                var dependencyName = aString;
                                 if (installablePduLookup.ContainsKey(dependencyName))
                                 {
                                     var depPDU = installablePduLookup[dependencyName];
@@ -1386,7 +1375,6 @@ namespace IXVEVO.InstallManager.CSI
         {
             m_logger.LogInfo("In HandleRecommendedInstall()", LogCat.InstallProfile);
             bool found; 
-            CustomerVisibleFeature clone;
             // Any VC should be selected by default (e.g. for a toolbar, etc.)
             foreach (InstallablePDU instPDU in m_installablePDUList)
             {
@@ -1418,8 +1406,7 @@ namespace IXVEVO.InstallManager.CSI
                                 // If not found, add it to the list
                                 if (!found)
                                 {
-                                    clone = cvf.Clone();
-                                    PostInstallFeaturesSelected.Add(clone);
+                                    PostInstallFeaturesSelected.Add(cvf.Clone());
                                     m_logger.LogInfo("Adding PDU " + instPDU.PDUName + " to PostInstallFeaturesSelected.", LogCat.InstallProfile);
                                 }
                             }
